@@ -1,0 +1,196 @@
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using GameLib.GameState;
+
+namespace Nucleus
+{
+    /// <summary>
+    /// This is a game component that implements IUpdateable.
+    /// </summary>
+    public class NucWInput : Microsoft.Xna.Framework.GameComponent
+    {
+        /// <summary>
+        /// Resolved in Initialize, so Update must not run before Initialize.
+        /// </summary>
+        IGSManager GSM;
+        MouseState lastMouse;
+        MouseState currMouse;
+
+        public float rotDelta
+        {
+            get { return RotDelta; }
+        }
+        /// <summary>
+        /// Public field and read-only property expose the same value; writers outside can still
+        /// reset it through the field.
+        /// </summary>
+        public float RotDelta;
+
+        public Point tapPoint
+        {
+            get { return TapPoint; }
+        }
+        private Point TapPoint;
+
+        public bool tapWaiting
+        {
+            get { return TapWaiting; }
+            set { TapWaiting = value; }
+        }
+        /// <summary>
+        /// Set here when a tap is recorded but never cleared here; the consumer must set tapWaiting
+        /// to false after handling the tap.
+        /// </summary>
+        private bool TapWaiting;
+
+        public NucWInput(Game game)
+            : base(game)
+        {
+        }
+
+        /// <summary>
+        /// Allows the game component to perform any initialization it needs to before starting
+        /// to run.  This is where it can query for any required services and load content.
+        /// </summary>
+        public override void Initialize()
+        {
+            GSM = (IGSManager)(Game.Services.GetService(typeof(IGSManager)));
+
+            base.Initialize();
+        }
+
+        /// <summary>
+        /// Allows the game component to update itself.
+        /// </summary>
+        /// <param name="gameTime">Provides a snapshot of timing values.</param>
+        public override void Update(GameTime gameTime)
+        {
+            // States not listed fall through with no input read, so lastMouse goes stale and a
+            // button release from before the state change can register as a tap on return.
+            switch (GSM.State)
+            {
+                case "Gameplay":
+                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    {
+                        GSM.ChangeState("TitleScreen");
+                    }
+
+                    GameplayInput();
+                    break;
+
+                case "GameOver":
+                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    {
+                        GSM.ChangeState("TitleScreen");
+                    }
+
+                    TapInput();
+                    break;
+
+                case "TitleScreen":
+                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    {
+                        // On the title screen Back exits the game instead of changing state.
+                        Game.Exit();
+                    }
+
+                    TapInput();
+                    break;
+
+                case "Help":
+                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    {
+                        GSM.ChangeState("TitleScreen");
+                    }
+                    break;
+
+                case "Settings":
+                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    {
+                        GSM.ChangeState("TitleScreen");
+                    }
+                    break;
+
+                case "Paused":
+                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    {
+                        GSM.ChangeState("Gameplay");
+                    }
+
+                    TapInput();
+                    break;
+            }
+
+            base.Update(gameTime);
+        }
+
+        // Input handler used during gameplay.
+        // Tap input rotates the NucRings around the Nucleus,
+        // which also moves the orbs around inside the nucleus.
+        private void GameplayInput()
+        {
+            // Make sure no trailing rotation is active
+            RotDelta = 0;
+
+            // Clear the tap point before input is checked
+            TapPoint.X = 0;
+            TapPoint.Y = 0;
+
+            // Get the state of the mouse, redo the current and last states
+            currMouse = Mouse.GetState();
+            // Apply rotation for the NucRings in NucleusGame.cs...
+            RotDelta = (currMouse.X - lastMouse.X) * 0.01f;
+
+            // Set tap point for later processing
+            if (currMouse.LeftButton == ButtonState.Released && lastMouse.LeftButton == ButtonState.Pressed)
+            {
+                TapPoint.X = currMouse.X;
+                TapPoint.Y = currMouse.Y;
+                TapWaiting = true;
+            }
+
+            // Saved last so the next frame compares against this one; skipping it would repeat the
+            // drag delta and the release every frame.
+            lastMouse = currMouse;
+        }
+
+        // Input handler used during traversal of menus.
+        // Apart from Android Back button behavior, only tap input
+        // is necessary.
+        private void GUIInput()
+        {
+            // Get the state of the mouse, redo the current and last states
+            currMouse = Mouse.GetState();
+
+            // Set tap point for later processing
+            if (currMouse.LeftButton == ButtonState.Released && lastMouse.LeftButton == ButtonState.Pressed)
+            {
+                TapPoint.X = currMouse.X;
+                TapPoint.Y = currMouse.Y;
+                TapWaiting = true;
+            }
+
+            lastMouse = currMouse;
+        }
+
+        // Input handler used during menus with graphics and such other than buttons or similar.
+        // Only tap input is required. Android behavior for the Back button should be handled in
+        // the various states this can be called from.
+        private void TapInput()
+        {
+            // Get the state of the mouse, redo the current and last states
+            currMouse = Mouse.GetState();
+
+            // Set tap point for later processing
+            if (currMouse.LeftButton == ButtonState.Released && lastMouse.LeftButton == ButtonState.Pressed)
+            {
+                TapPoint.X = currMouse.X;
+                TapPoint.Y = currMouse.Y;
+                TapWaiting = true;
+            }
+
+            lastMouse = currMouse;
+        }
+    }
+}
