@@ -2,10 +2,54 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Input.Touch;
 using System.Windows;
 
 namespace GameLib.Input
 {
+    /// <summary>
+    /// Reads XNA's TouchPanel once a frame and raises down, move or up for each touch location,
+    /// with its id and screen position. Joins the game's components itself.
+    /// </summary>
+    public class XNATouchPanel : GameComponent
+    {
+        public class WMTouchEventArgs : EventArgs
+        {
+            public int Id;
+            public int LocationX;
+            public int LocationY;
+        }
+
+        public event EventHandler<WMTouchEventArgs> Touchdown;
+        public event EventHandler<WMTouchEventArgs> TouchMove;
+        public event EventHandler<WMTouchEventArgs> Touchup;
+
+        public XNATouchPanel(TouchManager manager)
+            : base(manager.Game)
+        {
+            Game.Components.Add(this);
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            foreach (TouchLocation touch in Microsoft.Xna.Framework.Input.Touch.TouchPanel.GetState())
+            {
+                EventHandler<WMTouchEventArgs> handler = null;
+                if (touch.State == TouchLocationState.Pressed)
+                    handler = Touchdown;
+                else if (touch.State == TouchLocationState.Moved)
+                    handler = TouchMove;
+                else if (touch.State == TouchLocationState.Released)
+                    handler = Touchup;
+
+                if (handler != null)
+                    handler(this, new WMTouchEventArgs { Id = touch.Id, LocationX = (int)touch.Position.X, LocationY = (int)touch.Position.Y });
+            }
+
+            base.Update(gameTime);
+        }
+    }
+
     public interface ITouchManager
     {
         GestureManager Gestures { get; }

@@ -1,0 +1,6 @@
+namespace GameLib.Graphics
+{
+    public enum DrawPass
+    {
+    }
+}

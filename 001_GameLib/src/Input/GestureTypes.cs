@@ -1,0 +1,6 @@
+namespace GameLib.Input
+{
+    public enum GestureTypes
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace GameLib
+{
+    /// <summary>
+    /// How the keyed curves find a value between two keys.
+    /// </summary>
+    public enum KeySmoothingMode
+    {
+        None,
+        Linear
+    }
+}
