@@ -16,6 +16,7 @@ namespace Nucleus
         IGSManager GSM;
         MouseState lastMouse;
         MouseState currMouse;
+        bool lastBack;
 
         public float rotDelta
         {
@@ -71,7 +72,7 @@ namespace Nucleus
             switch (GSM.State)
             {
                 case "Gameplay":
-                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    if(BackPressed())
                     {
                         GSM.ChangeState("TitleScreen");
                     }
@@ -80,16 +81,18 @@ namespace Nucleus
                     break;
 
                 case "GameOver":
-                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    // A tap read on this screen leaves it; one left over from play does not.
+                    TapWaiting = false;
+                    TapInput();
+                    if(BackPressed() || TapWaiting)
                     {
+                        TapWaiting = false;
                         GSM.ChangeState("TitleScreen");
                     }
-
-                    TapInput();
                     break;
 
                 case "TitleScreen":
-                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    if(BackPressed())
                     {
                         // On the title screen Back exits the game instead of changing state.
                         Game.Exit();
@@ -99,21 +102,21 @@ namespace Nucleus
                     break;
 
                 case "Help":
-                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    if(BackPressed())
                     {
                         GSM.ChangeState("TitleScreen");
                     }
                     break;
 
                 case "Settings":
-                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    if(BackPressed())
                     {
                         GSM.ChangeState("TitleScreen");
                     }
                     break;
 
                 case "Paused":
-                    if(GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape))
+                    if(BackPressed())
                     {
                         GSM.ChangeState("Gameplay");
                     }
@@ -123,6 +126,15 @@ namespace Nucleus
             }
 
             base.Update(gameTime);
+        }
+
+        // True only on the frame Back or Escape goes down, so one press acts once.
+        private bool BackPressed()
+        {
+            bool back = GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed || Keyboard.GetState().IsKeyDown(Keys.Escape);
+            bool pressed = back && !lastBack;
+            lastBack = back;
+            return pressed;
         }
 
         // Input handler used during gameplay.
