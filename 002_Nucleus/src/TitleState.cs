@@ -5,8 +5,7 @@ using GameLib.GameState;
 namespace Nucleus
 {
     /// <summary>
-    /// The title screen; a tap on Start switches to gameplay, while the settings and help handlers
-    /// do nothing.
+    /// The title screen; a tap on Start, Settings or Help switches to that state.
     /// </summary>
     class TitleState : GameState
     {
@@ -82,10 +81,12 @@ namespace Nucleus
 
         void OnTitleSettings()
         {
+            this.owner.ChangeState("Settings");
         }
 
         void OnTitleHelp()
         {
+            this.owner.ChangeState("Help");
         }
     }
 }
