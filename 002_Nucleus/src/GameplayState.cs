@@ -165,6 +165,7 @@ namespace Nucleus
         public void LoadState(StreamReader file)
         {
             this.OManager.LoadState(file);
+            UpdateScore();
             // A restored game starts paused, so the next Draw snapshots the frame and opens the
             // pause screen.
             this.paused = true;

@@ -117,6 +117,7 @@ namespace Nucleus
             sanssbold = Content.Load<SpriteFont>("SegoeUIBold");
 
             GSManager.LoadContent();
+            LoadSuspendData();
 
             fps.LoadContent();
         }
@@ -153,6 +154,12 @@ namespace Nucleus
             base.Draw(time);
         }
 
+        protected override void OnExiting(object sender, ExitingEventArgs args)
+        {
+            SaveSuspendData();
+            base.OnExiting(sender, args);
+        }
+
         /// <summary>
         /// Writes the gameplay state to "suspend.dat", replacing any earlier file; the game resumes
         /// from this file later.
@@ -173,12 +180,12 @@ namespace Nucleus
         void LoadSuspendData() {
             IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
             if (store.FileExists("suspend.dat")) {
+                // The switch comes before loading: entering gameplay clears paused, and loading
+                // sets it again, so the restored game opens on the pause screen.
+                GSManager.ChangeState("Gameplay");
                 StreamReader fs = new StreamReader(new IsolatedStorageFileStream("suspend.dat",FileMode.Open,store));
                 ((GameplayState)GSManager.GetState("Gameplay")).LoadState(fs);
                 fs.Close();
-                // The switch comes after loading, so gameplay starts with the restored data
-                // instead of a fresh board.
-                GSManager.ChangeState("Gameplay");
             }
         }
     }
