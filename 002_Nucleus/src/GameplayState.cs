@@ -41,6 +41,7 @@ namespace Nucleus
         {
             nucRings.Initialize();
             OManager.Initialize();
+            UpdateScore();
 
             if (BG != null)
             {

@@ -209,6 +209,9 @@ namespace Nucleus
                 destroyVFX[i].Emitters[0].Initialise();
             }
 
+            // A new game builds new effects and a new renderer, so they get their content again.
+            if (orbTexture != null)
+                LoadContent();
         }
 
         public void LoadContent()
