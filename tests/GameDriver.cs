@@ -264,15 +264,15 @@ namespace Nucleus.Tests
         }
 
         /// <summary>
-        /// Every space settled, and no group that reaches ring 0; the orb in ring 0 space 0 is about
-        /// to settle.
+        /// Every space taken, and no group that reaches ring 0; the orb in ring 0 space 0 is about
+        /// to settle, and the one in ring 3 space 7 is in the given state.
         /// </summary>
-        public static StreamReader Full()
+        public static StreamReader Full(nucOrbState last = nucOrbState.Stable)
         {
             var orbs = new List<(nucOrbState, Color, int, int)>();
             for (int ring = 0; ring < 4; ring++)
                 for (int space = 0; space < 8; space++)
-                    orbs.Add((ring == 0 && space == 0 ? nucOrbState.Unstable : nucOrbState.Stable, ring == 0 ? Red : ring == 1 ? Green : Blue, ring, space));
+                    orbs.Add((ring == 0 && space == 0 ? nucOrbState.Unstable : ring == 3 && space == 7 ? last : nucOrbState.Stable, ring == 0 ? Red : ring == 1 ? Green : Blue, ring, space));
             return Board(0, orbs.ToArray());
         }
 
