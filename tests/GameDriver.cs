@@ -59,15 +59,21 @@ namespace Nucleus.Tests
                 store.DeleteFile("suspend.dat");
 
             Script script;
-            using (NucleusGame game = new NucleusGame())
+            try
             {
-                script = new Script(game, timeout);
-                game.Components.Add(script);
-                script.Move(600, 460).Wait(0.2);
-                build(script);
-                game.Run();
+                using (NucleusGame game = new NucleusGame())
+                {
+                    script = new Script(game, timeout);
+                    game.Components.Add(script);
+                    script.Move(600, 460).Wait(0.2);
+                    build(script);
+                    game.Run();
+                }
             }
-            ForgetContexts();
+            finally
+            {
+                ForgetContexts();
+            }
             if (script.failure != null)
                 ExceptionDispatchInfo.Capture(script.failure).Throw();
             return script;

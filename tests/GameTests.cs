@@ -191,6 +191,8 @@ namespace Nucleus.Tests
             Script script = Script.Play(s => s
                 .Click(82, 82)
                 .Until(() => s.State == "Gameplay")
+                // A click in play, off the pause button, must not leave the GAME OVER screen later.
+                .Click(600, 400)
                 .Do(() => s.Orbs.LoadState(Full()))
                 .Until(() => s.State == "GameOver")
                 .Wait(0.3)
