@@ -40,8 +40,8 @@ namespace Nucleus
             set { TapWaiting = value; }
         }
         /// <summary>
-        /// Set here when a tap is recorded but never cleared here; the consumer must set tapWaiting
-        /// to false after handling the tap.
+        /// Set here when a tap is recorded and cleared here only on the game-over screen; elsewhere
+        /// the consumer must set tapWaiting to false after handling the tap.
         /// </summary>
         private bool TapWaiting;
 
