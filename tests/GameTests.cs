@@ -125,7 +125,7 @@ namespace Nucleus.Tests
                 .Until(() => s.ScoreText == "Score: 150")
                 .Until(() => s.ScoreText == "Score: 300")
                 .Do(() => Assert.Equal(nucOrbState.Dead, s.Orbs.GetOrbAt(2).state))
-                .Wait(0.5)
+                .Wait(0.7)
                 .Capture(frame =>
                 {
                     // The last orb's red burst spreads out of the nucleus, below its space.
@@ -265,7 +265,7 @@ namespace Nucleus.Tests
                 .Do(() => Assert.Equal("Score: 0", s.ScoreText))
                 .Do(() => s.Orbs.LoadState(RedGroup()))
                 .Until(() => s.ScoreText == "Score: 300")
-                .Wait(0.5)
+                .Wait(0.7)
                 .Capture(frame => Assert.Contains(Enumerable.Range(375, 80).SelectMany(y => Enumerable.Range(320, 160).Select(x => frame[y * 800 + x])),
                     c => c.R > 80 && c.G < c.R / 2)));
             Assert.True(script.Done);

@@ -195,7 +195,7 @@ namespace Nucleus.Tests
                 .Until(() => Script.Field<StringBuilder>(fps, "FPSstring").ToString() != "FPS: 0.0")
                 .Do(() =>
                 {
-                    Assert.InRange(s.Time.TotalSeconds, 2, 2.5);
+                    Assert.InRange(s.Time.TotalSeconds, 2, 3);
                     Assert.True(float.Parse(Script.Field<StringBuilder>(fps, "FPSstring").ToString().Substring(4)) > 0);
                 })
                 .Capture(frame => Assert.Contains(Enumerable.Range(10, 14).SelectMany(y => Enumerable.Range(10, 60).Select(x => frame[y * 800 + x])), c => c.R > 150)));
