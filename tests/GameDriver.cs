@@ -65,7 +65,8 @@ namespace Nucleus.Tests
                 {
                     script = new Script(game, timeout);
                     game.Components.Add(script);
-                    script.Move(600, 460).Wait(0.2);
+                    // The pointer enters the new window, so that it has the mouse's focus.
+                    script.Move(-20, -20).Wait(0.1).Move(600, 460).Wait(0.2);
                     build(script);
                     game.Run();
                 }
@@ -196,7 +197,7 @@ namespace Nucleus.Tests
             if (deadline == default(DateTime))
                 deadline = DateTime.Now.AddSeconds(timeout);
             if (DateTime.Now > deadline)
-                throw new TimeoutException("Step " + next + " of " + steps.Count + " did not finish; state " + State + ".");
+                throw new TimeoutException("Step " + next + " of " + steps.Count + " did not finish; state " + State + "; mouse " + Microsoft.Xna.Framework.Input.Mouse.GetState() + " at " + Game.Window.ClientBounds + ".");
 
             while (next < steps.Count && steps[next]())
                 next++;
