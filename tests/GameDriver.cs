@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
@@ -223,6 +224,14 @@ namespace Nucleus.Tests
                 capture = null;
                 check(frame);
             }
+        }
+
+        /// <summary>
+        /// The pixels of a captured frame inside the given rectangle.
+        /// </summary>
+        public static IEnumerable<Color> Pixels(Color[] frame, int x, int y, int width, int height)
+        {
+            return Enumerable.Range(y, height).SelectMany(row => Enumerable.Range(x, width).Select(column => frame[row * 800 + column]));
         }
 
         public IGSManager Manager { get { return (IGSManager)Game.Services.GetService(typeof(IGSManager)); } }

@@ -14,6 +14,12 @@ namespace Nucleus.Tests
     {
         static bool Lit(Color c) { return c.R > 100 || c.G > 100 || c.B > 100; }
 
+        // The red burst of the orb cleared in ring 2 space 0 spreads out of the nucleus, below it.
+        static void BurstBelowRingTwo(Color[] frame)
+        {
+            Assert.Contains(Script.Pixels(frame, 320, 375, 160, 80), c => c.R > 80 && c.G < c.R / 2);
+        }
+
         [Fact]
         public void StartsOnTheTitleScreenWithButtonsTitleAndSlidingOrbs()
         {
@@ -27,7 +33,7 @@ namespace Nucleus.Tests
                     // Start, Settings and Help down the left.
                     Assert.All(new[] { 82, 196, 310 }, y => Assert.Equal(Color.White, frame[y * 800 + 82]));
                     // The title "Nucleus" at the right of them.
-                    Assert.Contains(Enumerable.Range(190, 120).SelectMany(y => Enumerable.Range(250, 500).Select(x => frame[y * 800 + x])), Lit);
+                    Assert.Contains(Script.Pixels(frame, 250, 190, 500, 120), Lit);
                     // The orbs slide along the line at y 410.
                     Color[] before = first.Skip(410 * 800).Take(800).ToArray();
                     Color[] after = frame.Skip(410 * 800).Take(800).ToArray();
@@ -126,12 +132,7 @@ namespace Nucleus.Tests
                 .Until(() => s.ScoreText == "Score: 300")
                 .Do(() => Assert.Equal(nucOrbState.Dead, s.Orbs.GetOrbAt(2).state))
                 .Wait(0.7)
-                .Capture(frame =>
-                {
-                    // The last orb's red burst spreads out of the nucleus, below its space.
-                    Assert.Contains(Enumerable.Range(375, 80).SelectMany(y => Enumerable.Range(320, 160).Select(x => frame[y * 800 + x])),
-                        c => c.R > 80 && c.G < c.R / 2);
-                }));
+                .Capture(BurstBelowRingTwo));
             Assert.True(script.Done);
         }
 
@@ -266,8 +267,7 @@ namespace Nucleus.Tests
                 .Do(() => s.Orbs.LoadState(RedGroup()))
                 .Until(() => s.ScoreText == "Score: 300")
                 .Wait(0.7)
-                .Capture(frame => Assert.Contains(Enumerable.Range(375, 80).SelectMany(y => Enumerable.Range(320, 160).Select(x => frame[y * 800 + x])),
-                    c => c.R > 80 && c.G < c.R / 2)));
+                .Capture(BurstBelowRingTwo));
             Assert.True(script.Done);
         }
     }

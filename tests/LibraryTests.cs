@@ -198,7 +198,7 @@ namespace Nucleus.Tests
                     Assert.InRange(s.Time.TotalSeconds, 2, 3);
                     Assert.True(float.Parse(Script.Field<StringBuilder>(fps, "FPSstring").ToString().Substring(4)) > 0);
                 })
-                .Capture(frame => Assert.Contains(Enumerable.Range(10, 14).SelectMany(y => Enumerable.Range(10, 60).Select(x => frame[y * 800 + x])), c => c.R > 150)));
+                .Capture(frame => Assert.Contains(Script.Pixels(frame, 10, 10, 60, 14), c => c.R > 150)));
             Assert.True(script.Done);
         }
     }
