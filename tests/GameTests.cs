@@ -214,17 +214,21 @@ namespace Nucleus.Tests
         [Fact]
         public void TheBoardIsSavedOnExitAndResumedOnThePauseScreen()
         {
+            float rot = 0;
             Script.Play(s => s
                 .Click(82, 82)
                 .Until(() => s.State == "Gameplay")
                 .Do(() => s.Orbs.LoadState(Board(350, (nucOrbState.Stable, Red, 0, 0), (nucOrbState.Stable, Blue, 0, 4), (nucOrbState.Stable, Green, 1, 4))))
-                .Wait(0.2));
+                .Wait(0.2)
+                .Do(() => rot = s.Rings.Rot));
 
             Script script = Script.Play(s => s
                 .Until(() => s.State == "Paused")
                 .Do(() =>
                 {
                     Assert.Equal("Score: 350", s.ScoreText);
+                    // The restored rings are where they were saved, wherever the pointer is.
+                    Assert.Equal(rot, s.Rings.Rot, 3);
                     Assert.NotNull(s.Game.PausedTexture);
                     Assert.Equal(Red, s.Orbs.GetOrbAt(s.Rings.GetSpaceOrb(new Point(0, 0))).color);
                     Assert.Equal(Blue, s.Orbs.GetOrbAt(s.Rings.GetSpaceOrb(new Point(0, 4))).color);

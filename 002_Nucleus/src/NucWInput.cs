@@ -57,6 +57,9 @@ namespace Nucleus
         public override void Initialize()
         {
             GSM = (IGSManager)(Game.Services.GetService(typeof(IGSManager)));
+            // Read once before the first frame, so a game resumed straight into play does not turn
+            // the rings by the pointer's whole x.
+            lastMouse = Mouse.GetState();
 
             base.Initialize();
         }
