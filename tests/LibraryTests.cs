@@ -140,6 +140,9 @@ namespace Nucleus.Tests
             using (Game game = new Game())
             {
                 ICamera2D camera = new Camera2D(game, 800, 600, false);
+                // A new camera centres the origin on the screen and keeps world y growing downward.
+                Assert.Equal(new Vector2(410, 310), Vector2.Transform(new Vector2(10, 10), camera.DrawTransform));
+                Assert.Equal(new Vector2(1, -1), Vector2.Transform(new Vector2(400, 300), camera.Projection));
                 camera.Position = new Vector2(100, 50);
                 camera.Scale = 2;
                 Assert.Equal(new Vector2(400, 300), Vector2.Transform(new Vector2(100, 50), camera.DrawTransform));

@@ -16,7 +16,7 @@ namespace GameLib
         float currentCos;
 
         bool sinUpdated = true;
-        bool cosUpdated = true;
+        bool cosUpdated = false;
         bool direction = true;
         bool paused;
 

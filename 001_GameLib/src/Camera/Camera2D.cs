@@ -90,10 +90,10 @@ namespace GameLib.Camera
             size = new Vector2(width, height);
             pos = Vector2.Zero;
             scale = 1f;
-            proj = Matrix.CreateOrthographic(width, height, 0, 1);
-            // Until a property is set, these initial matrices stay in use, and they ignore the
-            // position and scale.
-            drawTrans = Matrix.CreateOrthographic(width, height, 0, 1) * Matrix.CreateTranslation(width / 2, height / 2, 0);
+            proj = Matrix.CreateOrthographicOffCenter(-width / 2, width / 2, height / 2, -height / 2, 0, 1);
+            // Until a property is set, these initial matrices stay in use; they are the ones
+            // UpdateCameraProj builds for position zero, scale 1 and no flip.
+            drawTrans = Matrix.CreateTranslation(width / 2, height / 2, 0);
             flipY = false;
         }
 
