@@ -131,7 +131,7 @@ namespace Nucleus.Tests
                 .Until(() => s.ScoreText == "Score: 150")
                 .Until(() => s.ScoreText == "Score: 300")
                 .Do(() => Assert.Equal(nucOrbState.Dead, s.Orbs.GetOrbAt(2).state))
-                .Wait(0.7)
+                .Wait(0.5)
                 .Capture(BurstBelowRingTwo));
             Assert.True(script.Done);
         }
@@ -218,10 +218,17 @@ namespace Nucleus.Tests
             Script.Play(s => s
                 .Click(82, 82)
                 .Until(() => s.State == "Gameplay")
-                .Do(() => s.Orbs.LoadState(Board(350, (nucOrbState.Stable, Red, 0, 0), (nucOrbState.Stable, Blue, 0, 4), (nucOrbState.Stable, Green, 1, 4))))
-                .Wait(0.2)
+                .Do(() => s.Orbs.LoadState(Board(300, (nucOrbState.Unstable, Red, 0, 0), (nucOrbState.Stable, Red, 1, 0), (nucOrbState.Stable, Red, 2, 0),
+                    (nucOrbState.Stable, Blue, 0, 4), (nucOrbState.Stable, Green, 0, 2))))
+                // Saved while the group clears: the first red orb is gone, the other two still clearing.
+                .Until(() => s.ScoreText == "Score: 350")
                 .Do(() => rot = s.Rings.Rot));
 
+            Action<Script> inTheirSpaces = s =>
+            {
+                Assert.Equal(Blue, s.Orbs.GetOrbAt(s.Rings.GetSpaceOrb(new Point(0, 4))).color);
+                Assert.Equal(Green, s.Orbs.GetOrbAt(s.Rings.GetSpaceOrb(new Point(0, 2))).color);
+            };
             Script script = Script.Play(s => s
                 .Until(() => s.State == "Paused")
                 .Do(() =>
@@ -230,12 +237,18 @@ namespace Nucleus.Tests
                     // The restored rings are where they were saved, wherever the pointer is.
                     Assert.Equal(rot, s.Rings.Rot, 3);
                     Assert.NotNull(s.Game.PausedTexture);
-                    Assert.Equal(Red, s.Orbs.GetOrbAt(s.Rings.GetSpaceOrb(new Point(0, 0))).color);
-                    Assert.Equal(Blue, s.Orbs.GetOrbAt(s.Rings.GetSpaceOrb(new Point(0, 4))).color);
-                    Assert.Equal(Green, s.Orbs.GetOrbAt(s.Rings.GetSpaceOrb(new Point(1, 4))).color);
+                    Assert.Equal(Red, s.Orbs.GetOrbAt(s.Rings.GetSpaceOrb(new Point(1, 0))).color);
+                    inTheirSpaces(s);
                 })
                 .Click(82, 82)
-                .Until(() => s.State == "Gameplay"), resume: true);
+                .Until(() => s.State == "Gameplay")
+                // The rest of the group clears; its chain starts again at 1.
+                .Wait(1.2)
+                .Do(() =>
+                {
+                    Assert.Equal("Score: 500", s.ScoreText);
+                    inTheirSpaces(s);
+                }), resume: true);
             Assert.True(script.Done);
         }
 
@@ -270,7 +283,7 @@ namespace Nucleus.Tests
                 .Do(() => Assert.Equal("Score: 0", s.ScoreText))
                 .Do(() => s.Orbs.LoadState(RedGroup()))
                 .Until(() => s.ScoreText == "Score: 300")
-                .Wait(0.7)
+                .Wait(0.5)
                 .Capture(BurstBelowRingTwo));
             Assert.True(script.Done);
         }

@@ -91,6 +91,12 @@ namespace Nucleus.Tests
                     Assert.Equal(-1, rings.GetSpaceOrb(new Point(1, 3)));
                     Assert.Equal(new Point(1, 5), orbs.GetOrbAt(4).moveTo);
                     Assert.Equal(4, rings.GetSpaceOrb(new Point(1, 5)));
+
+                    // The falling orb settles in the space kept for it.
+                    for (int i = 0; i < 6; i++)
+                        Step(orbs);
+                    Assert.Equal(nucOrbState.Stable, orbs.GetOrbAt(3).state);
+                    Assert.Equal(new Point(0, 3), orbs.GetOrbAt(3).anchor);
                 });
         }
 

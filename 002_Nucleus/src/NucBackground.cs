@@ -45,9 +45,10 @@ namespace Nucleus
 
         public void Initialize()
         {
-            // Handlers are added each time Initialize runs, so repeated calls subscribe them
-            // again.
+            // Handlers are removed before they are added, so repeated calls subscribe them once.
+            osc.BounceZero -= OnZero;
             osc.BounceZero += OnZero;
+            osc.BounceOne -= OnOne;
             osc.BounceOne += OnOne;
 
             // give each color source a dark blue color and a random location,

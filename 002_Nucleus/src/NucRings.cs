@@ -289,6 +289,10 @@ namespace Nucleus
                         {
                             curritem.State = OrbConnection.ConnState.Active;
                         }
+                        else
+                        {
+                            curritem.State = OrbConnection.ConnState.Inactive;
+                        }
                     }
 
                     // If this orb does not properly TRACE to the space it claims to be anchored to,

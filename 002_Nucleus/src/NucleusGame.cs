@@ -183,9 +183,8 @@ namespace Nucleus
                 // The switch comes before loading: entering gameplay clears paused, and loading
                 // sets it again, so the restored game opens on the pause screen.
                 GSManager.ChangeState("Gameplay");
-                StreamReader fs = new StreamReader(new IsolatedStorageFileStream("suspend.dat",FileMode.Open,store));
-                ((GameplayState)GSManager.GetState("Gameplay")).LoadState(fs);
-                fs.Close();
+                using (StreamReader fs = new StreamReader(new IsolatedStorageFileStream("suspend.dat",FileMode.Open,store)))
+                    ((GameplayState)GSManager.GetState("Gameplay")).LoadState(fs);
             }
         }
     }

@@ -173,34 +173,34 @@ namespace Nucleus
 
 
             // Each colour variant is a deep copy of the white burst with only the start colour
-            // changed. Colour components here are given on a 0-255 scale.
+            // changed. Colour components here are given on a 0-1 scale.
             ParticleEffect redEffect = destroyVFX[0].DeepCopy();
-            ((ColourInterpolator2)((redEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(255, 0, 0);
+            ((ColourInterpolator2)((redEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(1, 0, 0);
             effectLookup.Add(new Color(255, 16, 16).PackedValue, 1);
             destroyVFX.Add(redEffect);
 
             ParticleEffect greenEffect = destroyVFX[0].DeepCopy();
-            ((ColourInterpolator2)((greenEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(0, 255, 0);
+            ((ColourInterpolator2)((greenEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(0, 1, 0);
             effectLookup.Add(new Color(16, 255, 16).PackedValue, 2);
             destroyVFX.Add(greenEffect);
 
             ParticleEffect blueEffect = destroyVFX[0].DeepCopy();
-            ((ColourInterpolator2)((blueEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(0, 0, 255);
+            ((ColourInterpolator2)((blueEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(0, 0, 1);
             effectLookup.Add(new Color(16, 16, 255).PackedValue, 3);
             destroyVFX.Add(blueEffect);
 
             ParticleEffect yellowEffect = destroyVFX[0].DeepCopy();
-            ((ColourInterpolator2)((yellowEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(255, 255, 0);
+            ((ColourInterpolator2)((yellowEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(1, 1, 0);
             effectLookup.Add(new Color(255, 255, 16).PackedValue, 4);
             destroyVFX.Add(yellowEffect);
 
             ParticleEffect magentaEffect = destroyVFX[0].DeepCopy();
-            ((ColourInterpolator2)((magentaEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(255, 0, 255);
+            ((ColourInterpolator2)((magentaEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(1, 0, 1);
             effectLookup.Add(new Color(255, 16, 255).PackedValue, 5);
             destroyVFX.Add(magentaEffect);
 
             ParticleEffect cyanEffect = destroyVFX[0].DeepCopy();
-            ((ColourInterpolator2)((cyanEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(0, 255, 255);
+            ((ColourInterpolator2)((cyanEffect.Emitters[0].Modifiers[0]))).InitialColour = new Vector3(0, 1, 1);
             effectLookup.Add(new Color(16, 255, 255).PackedValue, 6);
             destroyVFX.Add(cyanEffect);
 
@@ -421,12 +421,12 @@ namespace Nucleus
                     case nucOrbState.Moving:
                         if (orbs[i].AnimateTime >= 1.0)
                         {
-                            // Here the target slot is already occupied. The orb takes that slot as
+                            // Here another orb holds the target slot. The orb takes that slot as
                             // its anchor and heads outward instead: from ring 2 it goes to ring 3
                             // at the next position, and from any other ring it goes to ring 2 at
                             // the same position. Its state stays Moving, so the same test runs
                             // again after another second of animation.
-                            if (Rings.GetSpaceOrb(orbs[i].moveTo) != -1)
+                            if (Rings.GetSpaceOrb(orbs[i].moveTo) != -1 && Rings.GetSpaceOrb(orbs[i].moveTo) != i)
                             {
                                 orbs[i].state = nucOrbState.Moving;
                                 orbs[i].anchor = orbs[i].moveTo;
@@ -1016,11 +1016,10 @@ namespace Nucleus
 
         /// <summary>
         /// Each orb record is read into the next slot from slot 0 upward, so an orb's index after
-        /// loading can differ from its index when saved. Grid slots restored by Rings.LoadState
-        /// hold orb indices, so they only line up when the saved live orbs already sat in slots 0
-        /// upward with no gaps. Slots at or past the saved count keep whatever state they had
-        /// before the call. The destroy lists, pending counts and chain counters are never restored
-        /// by this method.
+        /// loading can differ from its index when saved; the spaces of settled orbs are pointed at
+        /// the new index. Slots at or past the saved count keep whatever state they had before the
+        /// call. Orbs saved while clearing are queued again in the current destroy set; the chain
+        /// counters are not restored.
         /// </summary>
         public void LoadState(StreamReader file)
         {
@@ -1054,6 +1053,9 @@ namespace Nucleus
 
                     case "Destroying":
                         orbs[i].state = nucOrbState.Destroying;
+                        destroyList[currentDestSet][markIndex[currentDestSet]] = i;
+                        markIndex[currentDestSet]++;
+                        destroyPending[currentDestSet]++;
                         break;
                 }
 
@@ -1069,6 +1071,11 @@ namespace Nucleus
                 orbs[i].moveTo.Y = Convert.ToInt32(file.ReadLine().Trim());
                 orbs[i].elimChecked = Convert.ToBoolean(file.ReadLine().Trim());
                 orbs[i].speed = Convert.ToInt32(file.ReadLine().Trim());
+
+                // The rings hold the saved indices; a settled or falling orb takes its space again
+                // under its new one.
+                if (orbs[i].state == nucOrbState.Stable || orbs[i].state == nucOrbState.Unstable || orbs[i].state == nucOrbState.Destroying)
+                    Rings.SetAnchored(orbs[i].anchor, i);
             }
         }
 
