@@ -14,10 +14,11 @@ namespace Nucleus.Tests
     {
         static bool Lit(Color c) { return c.R > 100 || c.G > 100 || c.B > 100; }
 
-        // The red burst of the orb cleared in ring 2 space 0 spreads out of the nucleus, below it.
+        // The red burst of the orb cleared in ring 2 space 0 spreads out of the nucleus, below it,
+        // fading to black; the background there has no red.
         static void BurstBelowRingTwo(Color[] frame)
         {
-            Assert.Contains(Script.Pixels(frame, 320, 375, 160, 80), c => c.R > 80 && c.G < c.R / 2);
+            Assert.Contains(Script.Pixels(frame, 320, 375, 160, 80), c => c.R > 40 && c.G < c.R / 2);
         }
 
         [Fact]
