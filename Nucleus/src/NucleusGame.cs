@@ -83,7 +83,7 @@ namespace Nucleus
             GSManager = new GameStateManager(this);
             TitleState titlestate = new TitleState(this);
             GameplayState gameplaystate = new GameplayState(this);
-            SettingsState settignsstate = new SettingsState(this);
+            SettingsState settingsstate = new SettingsState(this);
             HelpState helpstate = new HelpState(this);
             GameOverState gameoverstate = new GameOverState(this);
             PauseState pausestate = new PauseState(this);
@@ -91,7 +91,7 @@ namespace Nucleus
             // same spelling.
             GSManager.AddState("TitleScreen", titlestate);
             GSManager.AddState("Gameplay", gameplaystate);
-            GSManager.AddState("Settings", settignsstate);
+            GSManager.AddState("Settings", settingsstate);
             GSManager.AddState("Help", helpstate);
             GSManager.AddState("GameOver", gameoverstate);
             GSManager.AddState("Paused", pausestate);

@@ -589,21 +589,21 @@ namespace Nucleus
                         // The ring at the source shrinks in and fades out while the one at the
                         // target does the reverse, both driven by AnimateTime from 0 to 1. The
                         // source scale goes from 0 to 2 and the target scale from 2 to 0.
-                        Color fadeIn = Color.Lerp(orbs[i].color, new Color(0,0,0,0), orbs[i].AnimateTime);
-                        Color fadeOut = Color.Lerp(new Color(0,0,0,0), orbs[i].color, orbs[i].AnimateTime);
+                        Color fadeOut = Color.Lerp(orbs[i].color, new Color(0,0,0,0), orbs[i].AnimateTime);
+                        Color fadeIn = Color.Lerp(new Color(0,0,0,0), orbs[i].color, orbs[i].AnimateTime);
 
 
                         // An anchor X of -1 means the orb came straight from flight and has no
                         // grid slot yet, so its old screen position is used as the source point.
                         if (orbs[i].anchor.X != -1)
                         {
-                            spritebatch.Draw(moveTexture, Rings.GetSpaceLocation(orbs[i].anchor), null, fadeIn, 0.0f, origin, orbs[i].AnimateTime * 2.0f, SpriteEffects.None, 0.0f);
+                            spritebatch.Draw(moveTexture, Rings.GetSpaceLocation(orbs[i].anchor), null, fadeOut, 0.0f, origin, orbs[i].AnimateTime * 2.0f, SpriteEffects.None, 0.0f);
                         }
                         else
                         {
-                            spritebatch.Draw(moveTexture, TransformForScreen(orbs[i].position), null, fadeIn, 0.0f, origin, orbs[i].AnimateTime * 2.0f, SpriteEffects.None, 0.0f);
+                            spritebatch.Draw(moveTexture, TransformForScreen(orbs[i].position), null, fadeOut, 0.0f, origin, orbs[i].AnimateTime * 2.0f, SpriteEffects.None, 0.0f);
                         }
-                        spritebatch.Draw(moveTexture, Rings.GetSpaceLocation(orbs[i].moveTo), null, fadeOut, 0.0f, origin, 2.0f - orbs[i].AnimateTime * 2.0f, SpriteEffects.None, 0.0f);
+                        spritebatch.Draw(moveTexture, Rings.GetSpaceLocation(orbs[i].moveTo), null, fadeIn, 0.0f, origin, 2.0f - orbs[i].AnimateTime * 2.0f, SpriteEffects.None, 0.0f);
                         break;
                 }
             }
