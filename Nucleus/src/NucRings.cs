@@ -254,11 +254,11 @@ namespace Nucleus
             // Keep within an arbitrary -2pi/2pi boundary
             if (Rot > 2 * Math.PI)
             {
-                Rot -= 2 * MathHelper.Pi;
+                Rot -= MathHelper.TwoPi;
             }
             else if (Rot < -2 * Math.PI)
             {
-                Rot += 2 * MathHelper.Pi;
+                Rot += MathHelper.TwoPi;
             }
 
             // revise spotted orb connections here

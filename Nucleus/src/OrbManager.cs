@@ -87,7 +87,7 @@ namespace Nucleus
         {
             score = 0;
             currentDestSet = 0;
-            spawnTimer = 2.0f;
+            spawnTimer = spawnInterval;
             destroyTimer = 0.0f;
             
             for (int i=0; i<4; ++i)

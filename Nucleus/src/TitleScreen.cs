@@ -190,7 +190,7 @@ namespace Nucleus
         public void Update(GameTime time)
         {
             // Update the segments of each of the seven menu orbs
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < menuorbs.Length; i++)
             {
                 // Apply rotation to the segment
                 menuorbs[i].minorAngle += menuorbs[i].minorSpeed * (float)time.ElapsedGameTime.TotalSeconds;
@@ -225,7 +225,7 @@ namespace Nucleus
             spritebatch.Draw(HelpTex, HelpButton, Color.White);
 
             // Draw the menu orbs
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < menuorbs.Length; i++)
             {
                 // Determine the dot location and color
                 orbPosition.X = 286;
