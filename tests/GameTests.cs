@@ -8,7 +8,7 @@ using static Nucleus.Tests.Boards;
 namespace Nucleus.Tests
 {
     /// <summary>
-    /// The game's jobs, through the real NucleusGame as a user drives it.
+    /// What the game does, through the real NucleusGame as a user drives it.
     /// </summary>
     public class GameTests
     {

@@ -13,7 +13,7 @@ using Xunit;
 namespace Nucleus.Tests
 {
     /// <summary>
-    /// The library's jobs, through the members its users call.
+    /// What the library does, through the members its users call.
     /// </summary>
     public class LibraryTests
     {
